@@ -148,19 +148,19 @@ namespace KNmRrcswBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] vData;
-            // Any non-DBNull value must already be an object[]; otherwise the cast fails and is
-            // reported as an InvalidCastException COM error.
-            if (!(Data is System.DBNull))
-                vData = (object[])Data;
-            else
-            {
-                vData = new object[1];
-                vData[0] = "";
-            }
-
+            object[] vData = null;
             try
             {
+                // Any non-DBNull value must already be an object[]; otherwise the cast fails and is
+                // reported as an InvalidCastException COM error.
+                if (!(Data is System.DBNull))
+                    vData = (object[])Data;
+                else
+                {
+                    vData = new object[1];
+                    vData[0] = "";
+                }
+
                 return com.AS_DataRequest(ProviderName, vData);
             }
             catch (System.ServiceModel.FaultException vError09)
@@ -340,17 +340,17 @@ namespace KNmRrcswBD
         public int Generic(object pDataIN, out object pDataOUT)
         {
 
-            object[] l_pDataIN;
-            if (pDataIN is System.DBNull)
-            {
-                l_pDataIN = new object[1];
-                l_pDataIN[0] = "";
-            }
-            else
-                l_pDataIN = (object[])pDataIN;
-
             try
             {
+                object[] l_pDataIN;
+                if (pDataIN is System.DBNull)
+                {
+                    l_pDataIN = new object[1];
+                    l_pDataIN[0] = "";
+                }
+                else
+                    l_pDataIN = (object[])pDataIN;
+
                 object[] lOut;
                 int lRet = com.Generic(l_pDataIN, out lOut);
                 pDataOUT = lOut;
