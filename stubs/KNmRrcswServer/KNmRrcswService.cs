@@ -31,8 +31,7 @@ namespace KNmRrcswServer
 
         static void Main(string[] args)
         {
-            Open(int.Parse(args[0]), args[1], args[2]);
-            Console.WriteLine("Serving net.tcp://localhost:" + args[0] + "/KNmRrcswWCF");
+            Console.WriteLine("Serving " + Open(int.Parse(args[0]), args[1], args[2]).Description.Endpoints[0].Address);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
 
