@@ -41,8 +41,9 @@ namespace KNmRrcswBD
         #region IAppServer Members
 
         /// <summary>
-        /// Retries once on a dropped connection or timeout; a failure during the retry escapes the
-        /// catch blocks uncaught and is not wrapped.
+        /// Retries once on a dropped connection; a timeout is reported with Message and not retried,
+        /// as the server may already have applied the updates. A failure during the retry escapes
+        /// the catch blocks uncaught and is not wrapped.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -71,14 +72,9 @@ namespace KNmRrcswBD
                 else
                     return result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException te)
             {
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return System.DBNull.Value;
-                else
-                    return result;
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
             catch (Exception vError)
             {
@@ -87,8 +83,8 @@ namespace KNmRrcswBD
         }
 
         /// <summary>
-        /// Same reconnect-and-retry rule as AS_ApplyUpdates; Params is always reset to an empty
-        /// string after a successful call.
+        /// Retries once on a dropped connection or timeout, after reconnecting and logging in again;
+        /// Params is always reset to an empty string after a successful call.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
@@ -504,8 +500,9 @@ namespace KNmRrcswBD
         }
 
         /// <summary>
-        /// Retries once on a dropped connection or timeout after reconnecting and logging in again,
-        /// like AS_ApplyUpdates.
+        /// Retries once on a dropped connection after reconnecting and logging in again, like
+        /// AS_ApplyUpdates; a timeout is reported with Message and not retried, as the server may
+        /// already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -533,15 +530,9 @@ namespace KNmRrcswBD
                 pDataOUT = lOut;
                 return lRet;
             }
-            catch (System.TimeoutException)
-            {                
-                InicializaServer();
-                object[] l_pDataIN = (object[])pDataIN;
-
-                object[] lOut;
-                int lRet = com.EjecutarSQL(l_pDataIN, out lOut, out pStError);
-                pDataOUT = lOut;
-                return lRet;
+            catch (System.TimeoutException te)
+            {
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }            
             catch (Exception ex)
             {
@@ -550,14 +541,17 @@ namespace KNmRrcswBD
         }
 
         /// <summary>
-        /// Replaces com with a new channel built from the two settings; any previous channel is
-        /// left open and not closed.
+        /// Replaces com with a new channel built from the two settings and aborts any previous
+        /// channel.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            IKNmRrcswWCF previous = com;
             com = new KactusDiscovery.ServiceWrapper<IKNmRrcswWCF>(valueA,valueB).Channel;
+            if (previous != null)
+                ((System.ServiceModel.IClientChannel)(object)previous).Abort();
         }
 
         /// <summary>

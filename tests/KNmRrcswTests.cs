@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmRrcswBD;
@@ -96,6 +97,11 @@ public class KNmRrcswTests : IDisposable
         Assert.Same(DBNull.Value, Apply("updates", "row"));
         Assert.Equal(0, count);
         Assert.Equal("row", proxy.AS_GetRecords("updates", -1, out count, 0, "", ref parameters, ref owner));
+        // The server holds the update past the client's timeout, then applies it once: it is not sent again.
+        ((IContextChannel)typeof(KNmRrcsw).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy)).OperationTimeout = TimeSpan.FromSeconds(1);
+        lock (typeof(KNmRrcswService).GetField("rows", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("updates", "late", 0, out count, ref owner)).Message);
+        Assert.Equal("row\nlate", LoggedIn(Connect()).AS_GetRecords("updates", -1, out count, 0, "", ref parameters, ref owner));
     }
 
     [Fact]
@@ -172,11 +178,12 @@ public class KNmRrcswTests : IDisposable
     public void ReconnectsOnlyWhereTheMemberRetries()
     {
         Apply("reconnect", "r");
-        KNmRrcsw executing = LoggedIn(Connect()), loggingIn = LoggedIn(Connect());
+        KNmRrcsw executing = LoggedIn(Connect()), loggingIn = LoggedIn(Connect()), runningSQL = LoggedIn(Connect());
         host.Close();
         host = KNmRrcswService.Open(port, "ana", "secret");
         Assert.Equal("r", proxy.AS_GetRecords("reconnect", -1, out count, 0, "", ref parameters, ref owner));
         Assert.Throws<COMException>(() => executing.AS_Execute("reconnect", "", ref parameters, ref owner));
+        Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => runningSQL.EjecutarSQL(new object[] { "UPDATE t SET a = 1" }, out output, out error)).Message);
         Assert.Equal(0, loggingIn.ProgramLogin(new object[] { "ana", "secret" }, out output, out error));
         Assert.NotEqual("", error);
     }
