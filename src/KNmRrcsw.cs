@@ -35,8 +35,8 @@ namespace KNmRrcswBD
         /// Connection settings kept so InicializaServer can rebuild the channel without the caller
         /// supplying them again.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_server;
+        string g_port;
 
         #region IAppServer Members
 
@@ -541,15 +541,15 @@ namespace KNmRrcswBD
         }
 
         /// <summary>
-        /// Replaces com with a new channel built from the two settings and aborts any previous
+        /// Replaces com with a new channel to the server and port and aborts any previous
         /// channel.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             IKNmRrcswWCF previous = com;
-            com = new KactusDiscovery.ServiceWrapper<IKNmRrcswWCF>(valueA,valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKNmRrcswWCF>(server,port).Channel;
             if (previous != null)
                 ((System.ServiceModel.IClientChannel)(object)previous).Abort();
         }
@@ -560,7 +560,7 @@ namespace KNmRrcswBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // If ProgramLogin has never been called, g_data_in is null and the login call sends a
             // null payload.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
