@@ -57,9 +57,9 @@ namespace KNmRrcswBD
                 else
                     return result;
             }
-            catch (System.ServiceModel.FaultException vError09)
+            catch (System.ServiceModel.FaultException vFault)
             {
-                throw new System.Runtime.InteropServices.COMException(vError09.Message);
+                throw new System.Runtime.InteropServices.COMException(vFault.Message);
             }
             catch (System.ServiceModel.CommunicationException)
             {
@@ -114,9 +114,9 @@ namespace KNmRrcswBD
                 Params = "";
                 return result;
             }
-            catch (System.ServiceModel.FaultException vError09)
+            catch (System.ServiceModel.FaultException vFault)
             {
-                throw new System.Runtime.InteropServices.COMException(vError09.Message);
+                throw new System.Runtime.InteropServices.COMException(vFault.Message);
             }
             catch (System.ServiceModel.CommunicationException)
             {
@@ -159,9 +159,9 @@ namespace KNmRrcswBD
 
                 return com.AS_DataRequest(ProviderName, vData);
             }
-            catch (System.ServiceModel.FaultException vError09)
+            catch (System.ServiceModel.FaultException vFault)
             {
-                throw new System.Runtime.InteropServices.COMException(vError09.Message);
+                throw new System.Runtime.InteropServices.COMException(vFault.Message);
             }
             catch (System.ServiceModel.CommunicationException)
             {
@@ -186,9 +186,9 @@ namespace KNmRrcswBD
             {
                 return com.AS_GetProviderNames();
             }
-            catch (System.ServiceModel.FaultException vError09)
+            catch (System.ServiceModel.FaultException vFault)
             {
-                throw new System.Runtime.InteropServices.COMException(vError09.Message);
+                throw new System.Runtime.InteropServices.COMException(vFault.Message);
             }
             catch (System.ServiceModel.CommunicationException)
             {
@@ -211,9 +211,9 @@ namespace KNmRrcswBD
             {
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (System.ServiceModel.FaultException vError09)
+            catch (System.ServiceModel.FaultException vFault)
             {
-                throw new System.Runtime.InteropServices.COMException(vError09.Message);
+                throw new System.Runtime.InteropServices.COMException(vFault.Message);
             }
             catch (System.ServiceModel.CommunicationException)
             {
@@ -237,9 +237,9 @@ namespace KNmRrcswBD
             {
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (System.ServiceModel.FaultException vError09)
+            catch (System.ServiceModel.FaultException vFault)
             {
-                throw new System.Runtime.InteropServices.COMException(vError09.Message);
+                throw new System.Runtime.InteropServices.COMException(vFault.Message);
             }
             catch (System.ServiceModel.CommunicationException)
             {
@@ -266,13 +266,13 @@ namespace KNmRrcswBD
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
-            catch (System.ServiceModel.FaultException vError09)
+            catch (System.ServiceModel.FaultException vFault)
             {
-                throw new System.Runtime.InteropServices.COMException(vError09.Message);
+                throw new System.Runtime.InteropServices.COMException(vFault.Message);
             }
-            catch (System.ServiceModel.CommunicationException vError01)
+            catch (System.ServiceModel.CommunicationException vCommunicationError)
             {
-                throw new System.Runtime.InteropServices.COMException(vError01.Message);
+                throw new System.Runtime.InteropServices.COMException(vCommunicationError.Message);
             }
             catch (System.TimeoutException te)
             {
