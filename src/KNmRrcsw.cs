@@ -314,13 +314,13 @@ namespace KNmRrcswBD
             {
                 // Connection failures and timeouts are not thrown; they return 0, with 0 as the
                 // output and the exception text as the error.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex1.Message;
                 return 0;
             }
             catch (System.TimeoutException te)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = te.Message;
                 return 0;
             }            
@@ -551,7 +551,7 @@ namespace KNmRrcswBD
             IKNmRrcswWCF previous = com;
             com = new KactusDiscovery.ServiceWrapper<IKNmRrcswWCF>(server,port).Channel;
             if (previous != null)
-                ((System.ServiceModel.IClientChannel)(object)previous).Abort();
+                ((System.ServiceModel.IClientChannel)previous).Abort();
         }
 
         /// <summary>
@@ -585,7 +585,7 @@ namespace KNmRrcswBD
             {
                 // The channel object created by the service wrapper also implements
                 // IClientChannel, so the cast is possible.
-                System.ServiceModel.IClientChannel channel = (System.ServiceModel.IClientChannel)(object)com;
+                System.ServiceModel.IClientChannel channel = (System.ServiceModel.IClientChannel)com;
                 if (channel.State == System.ServiceModel.CommunicationState.Faulted)
                     channel.Abort();
                 else
