@@ -451,9 +451,7 @@ namespace KNmRrcswBD
             {
                 object[] l_pDataIN = (object[])pDataIN;
 
-                int lRet = com.GenerarRMT(l_pDataIN);
-
-                return lRet;
+                return com.GenerarRMT(l_pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
